@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace Valrirex
+{
+    class MainForm : Form
+    {
+        public MainForm()
+        {
+            Text = "Valrirex";
+        }
+    }
+}
