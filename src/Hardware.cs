@@ -138,18 +138,18 @@ namespace Valrirex
                             // 8-byte result whose index 0 is the echoed command.
                             byte[] ReportData = new byte[InputReport.Length - 1];
                             Array.Copy(InputReport, 1, ReportData, 0, InputReport.Length - 1);
-                            Logger.Debug("UsbCommand Rcvd: {0:x} Byte[1]: {1:x} Byte[2]: {2:x}", (byte)ReportData[0], (byte)ReportData[1], (byte)ReportData[2]);
+                            Logger.Debug("UsbCommand Rcvd: {0:x} Byte[1]: {1:x} Byte[2]: {2:x}", ReportData[0], ReportData[1], ReportData[2]);
                             return (ReportData); // strip out Report ID
                         }
                         else
                         {
-                            Logger.Error("ERROR USB Rcvd: {0} Byte[1]: {1} Byte[2]: {2}", (byte)InputReport[1], (byte)InputReport[2], (byte)InputReport[3]);
+                            Logger.Error("ERROR USB Rcvd: {0} Byte[1]: {1} Byte[2]: {2}", InputReport[1], InputReport[2], InputReport[3]);
                             Hardware.CommandErrors++;
                         }
                     }
                     else
                     {
-                        Logger.Error("TIMEOUT USB Rcvd: {0} Byte[1]: {1} Byte[2]: {2}", (byte)InputReport[1], (byte)InputReport[2], (byte)InputReport[3]);
+                        Logger.Error("TIMEOUT USB Rcvd: {0} Byte[1]: {1} Byte[2]: {2}", InputReport[1], InputReport[2], InputReport[3]);
                         Hardware.CommandErrors++;
                     }
 
