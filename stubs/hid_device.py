@@ -11,8 +11,8 @@ if os.path.islink(path) and os.readlink(path).startswith('/dev/pts/'):
     os.remove(path)
 os.symlink(os.ttyname(slave), path)
 signal.signal(signal.SIGTERM, lambda *args: sys.exit(0))
-print('ready', path, flush=True)
 try:
+    print('ready', path, flush=True)
     data = b''
     while True:
         data += os.read(master, 64)
